@@ -88,6 +88,8 @@ namespace CharaCardConv
             this.Textbox.AppendText("[キャラカード変換 / Convert KKS character card for KK]\r\n\r\n  変換元/source file = " + Path.GetFileName(path));
             string outpath = "KKconv_" + Path.GetFileName(path);
 
+            try
+            {
             using (FileStream fileStream = new FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 using (BinaryReader binaryReader = new BinaryReader(fileStream, Encoding.UTF8))
@@ -109,8 +111,6 @@ namespace CharaCardConv
                         return false;
                     }
               
-                    try
-                    {
                         string type = null;
                         // first card type string
                         if (binaryReader.ReadInt32() <= 100)
@@ -464,14 +464,14 @@ namespace CharaCardConv
                             Textbox.AppendText("\r\n  書き込み完了 / done.");
                             
                           }
-                    }
-                    catch
-                    {
-                        this.Textbox.AppendText("\r\nエラー発生 / Error occurred.");
-                        return false;
-                    }
                     
                 }
+            }
+            }
+            catch
+            {
+                this.Textbox.AppendText("\r\nエラー発生 / Error occurred.");
+                return false;
             }
             return true;
         }

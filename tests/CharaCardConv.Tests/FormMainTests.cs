@@ -92,6 +92,9 @@ namespace CharaCardConv.Tests
             this.Refuses(FormMainTests.Card(header: 101), "Scene Data ?");
             this.Refuses(FormMainTests.Card(version: "0.0.7"), "[Chara Info] UNKNOWN version= 7", "Parameter versionがおかしい/version number is wrong");
             this.Refuses(cut, "エラー発生 / Error occurred.");
+            this.Refuses(new byte[] { 0x89, 0x50, 0x4E }, "エラー発生 / Error occurred.");
+            this.form.Drop("missing.png");
+            Assert.Contains("エラー発生 / Error occurred.", this.form.Controls[0].Text);
         }
 
         [Fact]
