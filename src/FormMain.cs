@@ -64,10 +64,10 @@ namespace CharaCardConv
         private void FormMain_DragDrop(object sender, DragEventArgs e)
         {
             // Only the first dropped file is read.
-            string[] array = (string[])e.Data.GetData(DataFormats.FileDrop, false);
-            if (array != null && array.Length != 0 && !string.IsNullOrEmpty(array[0]))
+            string[] files = (string[])e.Data.GetData(DataFormats.FileDrop, false);
+            if (files != null && files.Length != 0 && !string.IsNullOrEmpty(files[0]))
             {
-                this.ReadFile(array[0]);
+                this.ReadFile(files[0]);
             }
         }
 
@@ -175,8 +175,8 @@ namespace CharaCardConv
                                 // Parsed only while charInfo is true; the conversion below
                                 // restarts from the buffer start and does not depend on this
                                 // block.
-                                byte[] xd = { 0x6c, 0x61, 0x73, 0x74, 0x6e, 0x61, 0x6d, 0x65 };
-                                ipos = SearchBytePattern(ipos, endp, xd);
+                                byte[] lastname_str_pat = { 0x6c, 0x61, 0x73, 0x74, 0x6e, 0x61, 0x6d, 0x65 };
+                                ipos = SearchBytePattern(ipos, endp, lastname_str_pat);
                                 // If the pattern is absent, the method returns false with no
                                 // message and nothing is converted.
                                 if (ipos == null) { return false; }
@@ -383,8 +383,8 @@ namespace CharaCardConv
 
                             // find Parameter signture 
                             ipos = p0in;
-                            byte[] xt = { 0x80,0x90,0x4B,0x6F,0x69,0x4B,0x61,0x74,0x75,0x43,0x68,0x61,0x72,0x61,0x53,0x75,0x6E,0xE3,0x80,0x91 };
-                            ipos = SearchBytePattern(ipos, endp, xt);
+                            byte[] cardtype_str_pat = { 0x80,0x90,0x4B,0x6F,0x69,0x4B,0x61,0x74,0x75,0x43,0x68,0x61,0x72,0x61,0x53,0x75,0x6E,0xE3,0x80,0x91 };
+                            ipos = SearchBytePattern(ipos, endp, cardtype_str_pat);
 
 
 
@@ -394,7 +394,7 @@ namespace CharaCardConv
                             }
                     
                             // Leaves ipos 14 bytes into the match (20 - 6).
-                            ipos += xt.Length - 6;
+                            ipos += cardtype_str_pat.Length - 6;
                                     
                             // Copies the unchanged prefix. The three input bytes right after it
                             // are the ones left out of the output.
@@ -492,17 +492,17 @@ namespace CharaCardConv
                 // which the caller reports as not a PNG.
                 if (binaryReader.ReadUInt64() == 727905341920923785ul)
                 {
-                    uint num;
+                    uint chunkType;
                     do
                     {
                         // PNG chunk lengths are big-endian. Each step skips the data plus the
                         // 4-byte CRC, and the loop ends after the chunk whose type matches the
                         // terminating constant.
-                        uint value = FormMain.ReverseEndian32(binaryReader.ReadUInt32());
-                        num = binaryReader.ReadUInt32();
-                        binaryReader.BaseStream.Position += (long)((ulong)(value + 4u));
+                        uint chunkLength = FormMain.ReverseEndian32(binaryReader.ReadUInt32());
+                        chunkType = binaryReader.ReadUInt32();
+                        binaryReader.BaseStream.Position += (long)((ulong)(chunkLength + 4u));
                     }
-                    while (num != 1145980233u);
+                    while (chunkType != 1145980233u);
                     // The size is relative to the starting position; for example, a 5000-byte
                     // image read from position 0 returns 5000.
                     pngSize = binaryReader.BaseStream.Position - position;
