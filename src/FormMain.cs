@@ -490,7 +490,7 @@ namespace CharaCardConv
             {
                 // Compares the first 8 bytes with a fixed signature. Any other start returns 0,
                 // which the caller reports as not a PNG.
-                if (binaryReader.ReadUInt64() == 727905341920923785ul)
+                if (binaryReader.ReadUInt64() == 0x0A1A0A0D474E5089ul)
                 {
                     uint chunkType;
                     do
@@ -500,9 +500,9 @@ namespace CharaCardConv
                         // terminating constant.
                         uint chunkLength = FormMain.ReverseEndian32(binaryReader.ReadUInt32());
                         chunkType = binaryReader.ReadUInt32();
-                        binaryReader.BaseStream.Position += (long)((ulong)(chunkLength + 4u));
+                        binaryReader.BaseStream.Position += chunkLength + 4u;
                     }
-                    while (chunkType != 1145980233u);
+                    while (chunkType != 0x444E4549u);
                     // The size is relative to the starting position; for example, a 5000-byte
                     // image read from position 0 returns 5000.
                     pngSize = binaryReader.BaseStream.Position - position;
@@ -525,7 +525,7 @@ namespace CharaCardConv
         private static uint ReverseEndian32(uint value)
         {
             // Swaps byte order; for example, 0x12345678 becomes 0x78563412.
-            return (value >> 24 | (value >> 8 & 65280u)) | ((value << 8 & 16711680u) | value << 24);
+            return (value >> 24 | (value >> 8 & 0xFF00u)) | ((value << 8 & 0xFF0000u) | value << 24);
         }
 
         /// <summary>
